@@ -161,6 +161,11 @@ INSERT INTO KS2_LogisticsEExpressAdd VALUES ('SF', 1, 'SF', '标准快递', 1, 0
             Assert.Equal(2, eBill.Rows.Count);
             Assert.Equal("SF", eBill.Select("ID = 1")[0]["CpCode"]);
             Assert.Equal(DBNull.Value, eBill.Select("ID = 2")[0]["CpCode"]);
+
+            Execute("DROP TABLE KS2_LogisticsEExpressAdd");
+            ds = logistics.SelectByID("SF");
+            Assert.Equal(2, ds.Tables.Count);
+            Assert.Equal("SF-JD", ds.Tables["KS2_LogisticsAdd"].Rows[0]["PlatformCode"]);
         }
 
         [Fact]

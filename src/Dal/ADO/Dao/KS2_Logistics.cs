@@ -48,7 +48,10 @@ namespace Torvoza.Kingshop.NewDal
                     ds.Tables[0].Columns["ProductCodeID"].ReadOnly = false;
                     ds.Tables[0].TableName = "KS2_Logistics";
                     ds.Tables[1].TableName = "KS2_LogisticsAdd";
-                    ds.Tables[2].TableName = "KS2_LogisticsEExpressAdd";
+                    if (ds.Tables.Count > 2)
+                    {
+                        ds.Tables[2].TableName = "KS2_LogisticsEExpressAdd";
+                    }
                     return ds;
                 }
             }
