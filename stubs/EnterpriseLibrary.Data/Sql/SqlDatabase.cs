@@ -73,12 +73,12 @@ namespace Microsoft.Practices.EnterpriseLibrary.Data.Sql
                 // UPDATE <目标> SET ... FROM <表> <别名> INNER JOIN <表> <别名> ON ... : 目标以表名或别名指定
                 string target = update.Groups[1].Value;
                 bool first = target.Equals(update.Groups[3].Value, StringComparison.OrdinalIgnoreCase) || target.Equals(update.Groups[4].Value, StringComparison.OrdinalIgnoreCase);
-                int t = first ? 3 : 5;
-                int o = first ? 5 : 3;
+                int targetGroup = first ? 3 : 5;
+                int sourceGroup = first ? 5 : 3;
                 string set = Regex.Replace(update.Groups[2].Value, @"(^|,)\s*\w+\.(?=\[?\w+\]?\s*=)", "$1 ");
                 string where = update.Groups[8].Success ? " AND (" + update.Groups[8].Value + ")" : "";
-                return "UPDATE " + update.Groups[t].Value + " AS " + update.Groups[t + 1].Value + " SET " + set
-                    + " FROM " + update.Groups[o].Value + " " + update.Groups[o + 1].Value + " WHERE (" + update.Groups[7].Value + ")" + where;
+                return "UPDATE " + update.Groups[targetGroup].Value + " AS " + update.Groups[targetGroup + 1].Value + " SET " + set
+                    + " FROM " + update.Groups[sourceGroup].Value + " " + update.Groups[sourceGroup + 1].Value + " WHERE (" + update.Groups[7].Value + ")" + where;
             }
             statement = Regex.Replace(statement, @"^(\s*)DELETE\s+(\w+)\s+FROM\s+(\S+)\s+\2\b", "$1DELETE FROM $3 AS $2", RegexOptions.IgnoreCase);
             statement = Regex.Replace(statement, @"^(\s*)DELETE\s+(?!FROM\b)", "$1DELETE FROM ", RegexOptions.IgnoreCase);
